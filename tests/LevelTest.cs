@@ -15,11 +15,7 @@ public abstract class LevelTest
     protected readonly StringWriter output = new StringWriter();
     protected readonly PlayerAvatar streamer, teammate;
 
-    static LevelTest()
-    {
-        Host.BuildLevel();
-        Host.LoadPlugin();
-    }
+    static LevelTest() => Host.LoadPlugin();
 
     protected LevelTest()
     {
