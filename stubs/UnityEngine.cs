@@ -204,7 +204,7 @@ namespace UnityEngine.SceneManagement
 namespace UnityEngine.Networking
 {
     // Reads the file that the URI names.
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         internal string uri;
         internal byte[] data;
@@ -215,6 +215,8 @@ namespace UnityEngine.Networking
             data = File.ReadAllBytes(uri.StartsWith("file:") ? new Uri(uri).LocalPath : uri);
             isDone = true;
         }
+
+        public void Dispose() => data = null;
     }
 
     public static class UnityWebRequestMultimedia

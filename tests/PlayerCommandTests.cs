@@ -18,9 +18,12 @@ public class PlayerCommandTests : LevelTest
         Assert.False(API.isDead(streamer));
     }
 
-    [Fact]
-    public void SelfDestructKillsTheStreamer()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void SelfDestructKillsTheStreamer(bool host)
     {
+        Photon.Pun.PhotonNetwork.IsMasterClient = host;
         Send("REPO_selfDestruct");
         Assert.True(API.isDead(streamer));
     }
@@ -130,13 +133,15 @@ public class PlayerCommandTests : LevelTest
     }
 
     [Fact]
-    public void WhileDeadTeleportAndAntiGravityGoToTheSpectatedPlayer()
+    public void WhileDeadTeleportAntiGravityAndImmunityGoToTheSpectatedPlayer()
     {
         streamer.PlayerDeath(-1);
         Send("REPO_teleport");
         Send("REPO_antiGravity", 5);
+        Send("REPO_immunity", 10);
         Assert.Contains("RPC AddToStatsManagerRPC to #2 Teammate: teleportPlayer", output.ToString());
         Assert.Contains("RPC AddToStatsManagerRPC to #2 Teammate: antiGravityRPC, 5", output.ToString());
+        Assert.Contains("RPC AddToStatsManagerRPC to #2 Teammate: giveImmunityRPC, 10", output.ToString());
         Assert.Equal(0, controller.antiGravityTimer);
     }
 }

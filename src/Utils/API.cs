@@ -18,7 +18,7 @@ namespace ChatsRevenge.Utils
         public static AudioClip GetAudioFromFile(string audiopath)
         {
 
-            UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(audiopath, AudioType.WAV);
+            using UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(audiopath, AudioType.WAV);
             request.SendWebRequest();
 
             // Wait for the request to complete
@@ -43,7 +43,7 @@ namespace ChatsRevenge.Utils
                     PlayerAvatar targetAvatar = getTargetedPlayerAvatar();
                     if( targetAvatar != _localAvatar)
                     {
-                        CallRPC($"giveImmunityRPC", ( value).ToString());
+                        CallRPCClient(targetAvatar.photonView.Owner, $"giveImmunityRPC", ( value).ToString());
                     }else
                         Plugin.Instance.giveImmunity(value);
                 }
@@ -144,7 +144,10 @@ namespace ChatsRevenge.Utils
                 else
                 {
                     PlayerAvatar targetAvatar = getTargetedPlayerAvatar();
-                    CallRPCClient(targetAvatar.photonView.Owner, $"ProcessInput", input);
+                    if (targetAvatar == _localAvatar)
+                        Plugin.Instance.selfDestruct();
+                    else
+                        CallRPCClient(targetAvatar.photonView.Owner, $"ProcessInput", input);
                 }
             }
 
