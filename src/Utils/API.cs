@@ -23,8 +23,7 @@ namespace ChatsRevenge.Utils
 
             // Wait for the request to complete
             while (!request.isDone) { }
-            AudioClip toret = DownloadHandlerAudioClip.GetContent( request );
-            return toret;
+            return DownloadHandlerAudioClip.GetContent( request );
         }
         public static void ProcessInput(string input)
         {
@@ -43,7 +42,7 @@ namespace ChatsRevenge.Utils
                     PlayerAvatar targetAvatar = getTargetedPlayerAvatar();
                     if( targetAvatar != _localAvatar)
                     {
-                        CallRPCClient(targetAvatar.photonView.Owner, $"giveImmunityRPC", ( value).ToString());
+                        CallRPCClient(targetAvatar.photonView.Owner, "giveImmunityRPC", value.ToString());
                     }else
                         Plugin.Instance.giveImmunity(value);
                 }
@@ -77,7 +76,7 @@ namespace ChatsRevenge.Utils
                 else
                 {
                     PlayerAvatar targetAvatar = getTargetedPlayerAvatar();
-                    CallRPCClient(targetAvatar.photonView.Owner, $"teleportPlayer", "");
+                    CallRPCClient(targetAvatar.photonView.Owner, "teleportPlayer", "");
                 }
             }
 
@@ -97,7 +96,7 @@ namespace ChatsRevenge.Utils
                 else
                 {
                     PlayerAvatar targetAvatar = getTargetedPlayerAvatar();
-                    CallRPCClient(targetAvatar.photonView.Owner, $"antiGravityRPC", value.ToString());
+                    CallRPCClient(targetAvatar.photonView.Owner, "antiGravityRPC", value.ToString());
                 }
             }
 
@@ -109,7 +108,7 @@ namespace ChatsRevenge.Utils
             if (Command == "REPO_healAll")
             {
                 Plugin.Instance.healPlayer();
-                API.CallRPCOtherClients($"healRPC", "");
+                API.CallRPCOtherClients("healRPC", "");
             }
 
             if (Command == "REPO_discount")
@@ -118,7 +117,7 @@ namespace ChatsRevenge.Utils
                    Plugin.Instance.discountRPC("");
                 else
                 {
-                    API.CallRPC($"discountRPC", "");
+                    API.CallRPC("discountRPC", "");
                 }
             }
 
@@ -147,7 +146,7 @@ namespace ChatsRevenge.Utils
                     if (targetAvatar == _localAvatar)
                         Plugin.Instance.selfDestruct();
                     else
-                        CallRPCClient(targetAvatar.photonView.Owner, $"ProcessInput", input);
+                        CallRPCClient(targetAvatar.photonView.Owner, "ProcessInput", input);
                 }
             }
 
@@ -157,8 +156,7 @@ namespace ChatsRevenge.Utils
         {
             try
             {
-                var b = Plugin.Instance.pluginLoaded();
-                if (!b)
+                if (!Plugin.Instance.pluginLoaded())
                 {
                     Plugin.Instance.log("Plugin not initialized yet, waiting...");
                     return false;
@@ -235,7 +233,7 @@ namespace ChatsRevenge.Utils
             Plugin.Instance.log("DelayedInvoke");
             yield return new WaitForSeconds(delaySeconds);
             System.Type type = instance.GetType();
-            MethodInfo method = instance.GetType().GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            MethodInfo method = type.GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
             if (method != null)
             {
@@ -429,8 +427,7 @@ namespace ChatsRevenge.Utils
             if (_localController == null)
                 getLocalPlayerController();
             var avatar = _localAvatar;
-            var status = isDead(_localAvatar);
-            if (status)
+            if (isDead(_localAvatar))
             {
                 if (SpectateCamera.instance)
                 {

@@ -52,7 +52,7 @@ namespace ChatsRevenge.Utils
             try
             {
                 byte[] data = Encoding.UTF8.GetBytes(message);
-                _ = client.Send(data, data.Length, pythonHost);
+                client.Send(data, data.Length, pythonHost);
             }
             catch (Exception err)
             {
