@@ -390,13 +390,13 @@ namespace ChatsRevenge.Utils
             return getSteamID( controller.playerAvatarScript );
         }
 
-        public static string getSteamID(PlayerHealth __instance)
+        public static string getSteamID(PlayerHealth health)
         {
             var field = typeof(PlayerHealth).GetField("playerAvatar", BindingFlags.NonPublic | BindingFlags.Instance);
             string _steamID = "";
             if (field != null)
             {
-                PlayerAvatar avatar = (PlayerAvatar)field.GetValue(__instance);
+                PlayerAvatar avatar = (PlayerAvatar)field.GetValue(health);
                 _steamID = getSteamID(avatar);
             }
             return _steamID;

@@ -98,7 +98,7 @@ namespace ChatsRevenge.Utils
                     int indx = int.Parse(parsedUDP[0]);
                     string command = parsedUDP[1];
                     string usr = parsedUDP[2];
-                    string data1 = parsedUDP[3];
+                    string input = parsedUDP[3];
 
                     // Packets without "REPO" in the command field leave the stored index
                     // untouched.
